@@ -32,7 +32,7 @@ namespace USBSDK_CMOS_Demo
             IntPtr hCamera = IntPtr.Zero;
             if (Step(USB_Initialize(null, ref index, ref capInfo, ref hCamera)) != 0)
             {
-                Console.WriteLine("There is no camera at index " + args[0] + ".");
+                Console.WriteLine("No camera at index " + args[0]);
                 return 1;
             }
             int num = 0, r = 0, g = 0, b = 0;
@@ -49,7 +49,7 @@ namespace USBSDK_CMOS_Demo
                 Console.WriteLine("  " + i + ": " + table[i].m_szDesc);
             if ((uint)size >= table.Length)
             {
-                Console.WriteLine("The " + camType + " has no size " + args[1] + ".");
+                Console.WriteLine(camType + " has no size " + args[1]);
                 USB_Uninitialize(hCamera);
                 return 1;
             }
@@ -69,7 +69,7 @@ namespace USBSDK_CMOS_Demo
             Console.WriteLine("  gains: " + r + ", " + g + ", " + b);
 
             Step(USB_SetFrameCallBack(hCamera, frameCallBack, IntPtr.Zero));
-            Step(USB_StartView(hCamera, "Preview", 0, 0, 0, capInfo.Width, capInfo.Height, IntPtr.Zero, IntPtr.Zero));
+            Step(USB_StartView(hCamera, "Preview", 0, 0, 0, 640, 480, IntPtr.Zero, IntPtr.Zero));
             Thread.Sleep(500);
             float fFrameRate = 0;
             Step(USB_GetFrameRate(hCamera, ref fFrameRate));

@@ -6,7 +6,7 @@ using USBSDK_CMOS_Demo;
 using Xunit;
 using static USBSDK_CMOS_Demo.DllFunction;
 
-// The jobs of DllFunction against the driver's stand-in, whose camera 0 is a 130.
+// Each job through DllFunction and the stand-in's camera 0, a 130.
 public class DllFunctionTests
 {
     const int NoCamera = 1, NullHandle = 2, NullPointer = 3, BadParameter = 4, NoFile = 5, NotViewing = 6, Viewing = 7;

@@ -32,7 +32,7 @@ typedef struct
 static Cam cams[] = { { "CMOS 130 stand-in", 5, 1280, 1024 }, { "CMOS 36 stand-in", 6, 752, 480 } };
 static pthread_mutex_t avilock = PTHREAD_MUTEX_INITIALIZER;
 #define CAM Cam *c = h; if (!c) return E_HANDLE
-#define NCAM (int)(sizeof cams / sizeof cams[0])
+#define NCAM (sizeof cams / sizeof cams[0])
 
 /* Renders the pattern as rows of B, G, R (bpp 3) or of gray (bpp 1), top row first. */
 static void frame(Cam *c, unsigned char *d, int w, int h, int bpp)
@@ -63,7 +63,12 @@ static void bitmapinfo(FILE *f, int w, int h, int bpp)
     put(f, 0, 16), put(f, bpp == 1 ? 256 : 0, 4), put(f, 0, 4);
 }
 
-/* Bottom row first, each padded to four bytes. */
+/* Rows are kept bottom up, each padded to four bytes, in BMP and AVI. */
+static unsigned dib(int w, int h, int bpp)
+{
+    return (w * bpp + 3) / 4 * 4 * h;
+}
+
 static void rows(FILE *f, int w, int h, unsigned char *d, int bpp)
 {
     for (int y = h - 1; y >= 0; y--)
@@ -73,7 +78,7 @@ static void rows(FILE *f, int w, int h, unsigned char *d, int bpp)
 static void bmp(FILE *f, int w, int h, unsigned char *d, int bpp)
 {
     int head = bpp == 1 ? 1078 : 54;
-    fwrite("BM", 2, 1, f), put(f, head + (w * bpp + 3) / 4 * 4 * h, 4), put(f, 0, 4), put(f, head, 4);
+    fwrite("BM", 2, 1, f), put(f, head + dib(w, h, bpp), 4), put(f, 0, 4), put(f, head, 4);
     bitmapinfo(f, w, h, bpp);
     for (unsigned i = 0; bpp == 1 && i < 256; i++)
         put(f, i * 0x10101, 4);
@@ -101,7 +106,7 @@ static void jpeg(FILE *f, int w, int h, unsigned char *d, int quality)
 static void avihead(Cam *c)
 {
     FILE *f = c->avi;
-    unsigned size = c->w * c->h * 3, movi = 4 + c->n * (size + 8);
+    unsigned size = dib(c->w, c->h, 3), movi = 4 + c->n * (size + 8);
     unsigned avih[] = { 100000, size * 10, 0, 0, c->n, 0, 1, size, c->w, c->h, 0, 0, 0, 0 };
     unsigned strh[] = { 0, 0, 0, 1, 10, 0, c->n, size, -1, 0, 0, c->w | c->h << 16 };
     fseek(f, 0, SEEK_SET);
@@ -126,7 +131,7 @@ static void *view(void *h)
             c->cb(d, c->ctx);
         pthread_mutex_lock(&avilock);
         if (c->avi)
-            fwrite("00db", 4, 1, c->avi), put(c->avi, w * ht * 3, 4), rows(c->avi, w, ht, d, 3), c->n++;
+            fwrite("00db", 4, 1, c->avi), put(c->avi, dib(w, ht, 3), 4), rows(c->avi, w, ht, d, 3), c->n++;
         pthread_mutex_unlock(&avilock);
         c->frames++;
         usleep(100000);
@@ -157,7 +162,7 @@ MODE(USB_SetParamColor, gray, 1)
 
 static int fits(Cam *c, CapInfo *ci)
 {
-    return ci->Width > 0 && ci->Height > 0 && ci->Width <= c->sw && ci->Height <= c->sh;
+    return ci->Width <= c->sw && ci->Height <= c->sh;
 }
 
 /* Renders the frame into d and saves it in file, as a JPEG when quality >= 0. */
